@@ -103,9 +103,10 @@ namespace Installer.InstallTools.Internationalization.Tests
         [Fact]
         public void SqlFileOutputWritesOneExecLinePerEntry()
         {
-            var sqlFile = Path.Combine(MakeResourceTree(), "out", "load.sql");
+            var tree = MakeResourceTree();
+            var sqlFile = Path.Combine(tree, "out", "load.sql");
             string output;
-            Assert.Equal(0, RunMain(out output, Path.GetDirectoryName(Path.GetDirectoryName(sqlFile)), "-sqlfile", sqlFile));
+            Assert.Equal(0, RunMain(out output, tree, "-sqlfile", sqlFile));
 
             var lines = File.ReadAllLines(sqlFile);
             Assert.Equal(3, lines.Length);
