@@ -54,7 +54,7 @@ namespace Installer.InstallTools.Internationalization
         {
             try
             {
-                var insertCommand = new SqlCommand("Internationalization.WriteLocalizedString", m_Connection)
+                using (var insertCommand = new SqlCommand("Internationalization.WriteLocalizedString", m_Connection)
                 {
                     CommandType = CommandType.StoredProcedure,
                     Parameters =
@@ -66,9 +66,10 @@ namespace Installer.InstallTools.Internationalization
                             new SqlParameter("@ResourceKeyComment", resxData.ResourceKeyComment),
                             new SqlParameter("@LocalizedValue", resxData.LocalizedValue)
                         },
-                };
-
-                insertCommand.ExecuteNonQuery();
+                })
+                {
+                    insertCommand.ExecuteNonQuery();
+                }
             }
             catch (Exception e)
             {

@@ -118,7 +118,7 @@ namespace Installer.InstallTools.Internationalization
                         ResourceSetName = resourceSetName,
                         LanguageSpecifier = languageSpecifier,
                         ResourceKeyName = dataNode.Name,
-                        LocalizedValue = dataNode.GetValue(typeResolver).ToString(),
+                        LocalizedValue = Convert.ToString(dataNode.GetValue(typeResolver)),
                         ResourceKeyComment = dataNode.Comment,
                         ResourceSetDescription = string.Format("Imported resources from {0} on {1:d}", justTheFileName, DateTime.Today)
                     };
