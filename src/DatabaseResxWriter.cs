@@ -87,8 +87,8 @@ namespace Installer.InstallTools.Internationalization
         {
             try
             {
-                var localVersion = new StringBuilder();
-                localVersion.AppendLine(@"DECLARE @ImportTable TABLE (LanguageSpecifier NVARCHAR(50), ResourceSetName NVARCHAR(255),
+                var importScript = new StringBuilder();
+                importScript.AppendLine(@"DECLARE @ImportTable TABLE (LanguageSpecifier NVARCHAR(50), ResourceSetName NVARCHAR(255),
                              ResourceSetDescription NVARCHAR(255), ResourceKeyName NVARCHAR(255), 
                              ResourceKeyComment NVARCHAR(255), LocalizedValue NVARCHAR(MAX))");
 
@@ -102,7 +102,7 @@ namespace Installer.InstallTools.Internationalization
                     {
                         // Unlike the single-row path, every field here must be non-null or Replace
                         // throws.
-                        localVersion.AppendFormat("INSERT INTO @ImportTable (LanguageSpecifier,ResourceSetName,ResourceSetDescription,ResourceKeyName,ResourceKeyComment,LocalizedValue) VALUES (N'{0}', N'{1}', N'{2}', N'{3}', N'{4}', N'{5}')\r\n",
+                        importScript.AppendFormat("INSERT INTO @ImportTable (LanguageSpecifier,ResourceSetName,ResourceSetDescription,ResourceKeyName,ResourceKeyComment,LocalizedValue) VALUES (N'{0}', N'{1}', N'{2}', N'{3}', N'{4}', N'{5}')\r\n",
                                                     data.LanguageSpecifier.Replace("'", "''"), 
                                                     data.ResourceSetName.Replace("'", "''"), 
                                                     data.ResourceSetDescription.Replace("'", "''"), 
@@ -112,7 +112,7 @@ namespace Installer.InstallTools.Internationalization
                     }
                     else
                     {
-                        localVersion.AppendFormat(",(N'{0}', N'{1}', N'{2}', N'{3}', N'{4}', N'{5}')\r\n",
+                        importScript.AppendFormat(",(N'{0}', N'{1}', N'{2}', N'{3}', N'{4}', N'{5}')\r\n",
                                                     data.LanguageSpecifier.Replace("'", "''"),
                                                     data.ResourceSetName.Replace("'", "''"),
                                                     data.ResourceSetDescription.Replace("'", "''"),
@@ -125,7 +125,7 @@ namespace Installer.InstallTools.Internationalization
 
                 // Sets and keys must be merged before strings, because the string merge joins on
                 // their Ids by name.
-                localVersion.AppendLine(@"
+                importScript.AppendLine(@"
                         MERGE INTO 
 	                        [Internationalization].[ResourceSet] Target
                         USING
@@ -176,7 +176,7 @@ namespace Installer.InstallTools.Internationalization
                 using (var insertCommand = new SqlCommand("Internationalization.WriteLocalizedString", m_Connection))
                 {
                     insertCommand.CommandType = CommandType.Text;
-                    insertCommand.CommandText = localVersion.ToString();
+                    insertCommand.CommandText = importScript.ToString();
                     // The whole import runs as one command, so it gets an hour before timing out.
                     insertCommand.CommandTimeout = 3600;
                     insertCommand.ExecuteNonQuery();
