@@ -107,10 +107,10 @@ namespace Installer.InstallTools.Internationalization
             {
                 // Returns ResXDataNode values so the comment can be read along with the value.
                 resxResourceReader.UseResXDataNodes = true;
-                foreach (var dict in resxResourceReader)
+                foreach (var entry in resxResourceReader)
                 {
-                    // NOTE: dict is of type DictionaryEntry, hence this cast from the key/value type pairs
-                    var dataNode = (ResXDataNode)((DictionaryEntry)dict).Value;
+                    // NOTE: entry is of type DictionaryEntry, hence this cast from the key/value type pairs
+                    var dataNode = (ResXDataNode)((DictionaryEntry)entry).Value;
 
                     var data = new ResxData
                     {
