@@ -17,15 +17,13 @@ namespace Installer.InstallTools.Internationalization
             var keyName = resxData.ResourceKeyName == null ? null : resxData.ResourceKeyName.Replace("'", "''");
 
             // Only the value is an N literal; the other arguments are plain literals.
-            var formattedData = string.Format("EXEC [Internationalization].[WriteLocalizedString] '{0}', '{1}', '{2}', '{3}', '{4}', N'{5}'",
+            return string.Format("EXEC [Internationalization].[WriteLocalizedString] '{0}', '{1}', '{2}', '{3}', '{4}', N'{5}'",
                                            resxData.LanguageSpecifier,
                                            setName,
                                            setDescription,
                                            keyName,
                                            keyComment,
                                            localizedValue);
-
-            return formattedData;
         }
     }
 }

@@ -55,8 +55,7 @@ namespace Installer.InstallTools.Internationalization
             {
                 try
                 {
-                    var formattedData = m_Formatter.FormatResxData(resxData);
-                    m_streamWriter.WriteLine(formattedData);
+                    m_streamWriter.WriteLine(m_Formatter.FormatResxData(resxData));
                 }
                 catch (Exception e)
                 {
